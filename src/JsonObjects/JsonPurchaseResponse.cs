@@ -1,0 +1,40 @@
+namespace MelveDex.Plugin.SytaRen.PAX.Droid.JsonObjects
+{
+    /// <summary>
+    /// Property names match the JSON keys exactly, so renaming one breaks deserialization unless a
+    /// mapping attribute is added.
+    /// </summary>
+    internal class JsonPurchaseResponse
+    {
+        public string acquirerID { get; set; }
+        public string acquirerName { get; set; }
+        /// <summary>
+        /// Decimal keeps the amount exact; the JSON value must parse as a number.
+        /// </summary>
+        public decimal amount { get; set; }
+        public string applicationID { get; set; }
+        public string applicationLabel { get; set; }
+        public string authorizationCode { get; set; }
+        public string cardInputType { get; set; }
+        public int cardType { get; set; }
+        /// <summary>
+        /// Integer amount whose decimal places are given by dccPrecision.
+        /// </summary>
+        public int dccAmount { get; set; }
+        public int dccPrecision { get; set; }
+        public string hostTimeStamp { get; set; }
+        public string maskedPan { get; set; }
+        public string actionCode { get; set; }
+        public string callerTrxId { get; set; }
+        public string onlineID { get; set; }
+        public string receipt { get; set; }
+        public string stan { get; set; }
+        public string applName { get; set; }
+        public string message { get; set; }
+        public string operation { get; set; }
+        public string operationType { get; set; }
+        public string result { get; set; }
+        public string binOrAbi { get; set; }
+        public string cardholderName { get; set; }
+    }
+}
