@@ -42,8 +42,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
                 Intent intent = new Intent(Intent.ActionView, baseBuilder.Build());
 
-                intent.SetFlags(ActivityFlags.NewTask);
-                intent.SetFlags(ActivityFlags.ClearTask);
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 
                 return intent;
             }
@@ -78,8 +77,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
                 Intent intent = new Intent(Intent.ActionView, baseBuilder.Build());
 
-                intent.SetFlags(ActivityFlags.NewTask);
-                intent.SetFlags(ActivityFlags.ClearTask);
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 
                 return intent;
             }
@@ -115,8 +113,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
                 Intent intent = new Intent(Intent.ActionView, baseBuilder.Build());
 
-                intent.SetFlags(ActivityFlags.NewTask);
-                intent.SetFlags(ActivityFlags.ClearTask);
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 
                 return intent;
             }
@@ -151,8 +148,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
                               .AppendQueryParameter("serviceOperation", "LAST_PAYMENT_RESULT");
 
                 Intent intent = new Intent(Intent.ActionView, serviceBuilder.Build());
-                intent.SetFlags(ActivityFlags.NewTask);
-                intent.SetFlags(ActivityFlags.ClearTask);
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 
                 return intent;
             }
