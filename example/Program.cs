@@ -130,7 +130,11 @@ namespace Example
         private static void PrintReceipt(string title, Receipt receipt)
         {
             Console.WriteLine(title + ":" + (receipt == null ? " none" : string.Empty));
-            foreach (ReceiptLine line in receipt?.Lines ?? new System.Collections.Generic.List<ReceiptLine>())
+            if (receipt == null)
+            {
+                return;
+            }
+            foreach (ReceiptLine line in receipt.Lines)
             {
                 Console.WriteLine("  " + line.TextSize + "/" + line.TextWeight + ": " + line.Line.Replace("\n", "\\n"));
             }
