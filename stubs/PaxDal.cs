@@ -119,12 +119,12 @@ namespace Com.Pax.Dal
                 }
                 bool read = false;
                 string line;
-                while ((line = codes.ReadLine()) != null)
+                while ((line = codes.ReadLine()?.Trim()) != null)
                 {
-                    if (line.Trim().Length > 0)
+                    if (line.Length > 0)
                     {
                         read = true;
-                        listener.onScannerRead(line.Trim());
+                        listener.onScannerRead(line);
                     }
                 }
                 if (read)
