@@ -280,10 +280,10 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
         }
 
         /// <summary>
-        /// The data string is split on both '&amp;' and '=', so keys and values alternate in one
-        /// array. A key matches case-insensitively and its value is the next element. A matching
-        /// key in last place has no next element, and the IndexOutOfRangeException is wrapped as
-        /// SytaRenFailedToProcessResult.
+        /// The query after '?' is split on both '&amp;' and '=', so keys and values alternate in one
+        /// array, each percent-decoded. A key matches case-insensitively and its value is the next
+        /// element. A matching key in last place has no next element, and the
+        /// IndexOutOfRangeException is wrapped as SytaRenFailedToProcessResult.
         /// </summary>
         private TransactionResponse ProcessQuery(Intent intent)
         {
@@ -292,7 +292,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
                 string data = intent.Data.ToString();
                 PluginLogger.Log(LoggingLevel.Info, "Data: " + data);
 
-                string[] arrResult = data.Split('&', '=');
+                string[] arrResult = Array.ConvertAll(data.Substring(data.IndexOf('?') + 1).Split('&', '='), System.Uri.UnescapeDataString);
 
                 TransactionResponse response = new TransactionResponse()
                 {

@@ -66,6 +66,8 @@ namespace Com.Pax.Dal
         bool IsEnabled { get; }
 
         void Enable();
+
+        void Disable();
     }
 
     /// <summary>

@@ -216,6 +216,9 @@ namespace PluginTests
             Intent reply = Reply("posapp:?callerTrxId=AB12&optmessage=First&result=DECLINED&message=Second&optmessage=Third");
 
             Assert.Equal("FirstSecondThird", eft.ProcessResponse(reply, new Context()).EftMessage);
+            TransactionResponse resultFirst = eft.ProcessResponse(Reply("posapp:?result=DECLINED&message=Card%20refused"), new Context());
+            Assert.Equal(AuthorizationStatus.Declined, resultFirst.AuthorizationStatus);
+            Assert.Equal("Card refused", resultFirst.EftMessage);
             Assert.Throws<EFTException>(() => eft.ProcessResponse(Reply("posapp:?callerTrxId=AB12&message"), new Context()));
         }
 

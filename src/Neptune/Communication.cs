@@ -80,10 +80,10 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid.Neptune
         {
             try
             {
-                // Only drops the cached reference; the channel itself is not disabled here, and
-                // channelType is unused.
+                // Disables the cached channel and drops the reference; channelType is unused.
                 if (null != channel && channel.IsEnabled)
                 {
+                    channel.Disable();
                     channel = null;
                     PluginLogger.Log( LoggingLevel.INFO, "Comm Channel disabled" );
                 }
