@@ -576,7 +576,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
                         receipt.Lines.Add(new ReceiptLine()
                         {
-                            Line = string.Empty + "\n",
+                            Line = "\n",
                             TextSize = textSize,
                             TextWeight = textWeight
                         });
@@ -769,7 +769,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
             {
                 return TransactionType.Refund;
             }
-            if (lineValue.Contains("REVERSAL") || lineValue.ToUpper().Contains("VOID"))
+            if (lineValue.Contains("REVERSAL") || lineValue.Contains("VOID"))
             {
                 return TransactionType.Void;
             }
@@ -861,7 +861,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
             foreach (char c in textToConvert)
             {
                 int intValue = c;
-                sb.Append(intValue.ToString("X").ToUpper());
+                sb.Append(intValue.ToString("X"));
             }
 
             var hexLength = sb.Length / 2;
