@@ -565,8 +565,6 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
                     // the marker is never bold.
                     if (type.Equals(ReceiptType.CustomerCopy) && s.Contains("AMOUNT"))
                     {
-                        TextWeight tw = TextWeight.Normal;
-                        string duplicateLine = "--- CUSTOMER COPY ---";
                         receipt.Lines.Add(new ReceiptLine()
                         {
                             Line = line,
@@ -583,9 +581,9 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
                         receipt.Lines.Add(new ReceiptLine()
                         {
-                            Line = duplicateLine,
+                            Line = "--- CUSTOMER COPY ---",
                             TextSize = textSize,
-                            TextWeight = tw
+                            TextWeight = TextWeight.Normal
                         });
                     }
                     else
@@ -804,8 +802,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
                     using (ParcelFileDescriptor fileDescriptor = context.ContentResolver.OpenFileDescriptor(uri, "r"))
                     {
                         Java.IO.FileInputStream input = new Java.IO.FileInputStream(fileDescriptor.FileDescriptor);
-                        long size = input.Available();
-                        var buffer = new byte[(int)size];
+                        var buffer = new byte[input.Available()];
                         input.Read(buffer);
                         content = Encoding.Default.GetString(buffer);
                     }
