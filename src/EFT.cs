@@ -502,7 +502,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
             // The type is taken in this order: paymentType from the query, then json.operation,
             // then the first customer-receipt line that names a type.
-            if (finalResponse.TransactionType.Equals(TransactionType.Unknown) || finalResponse == null)
+            if (finalResponse.TransactionType.Equals(TransactionType.Unknown))
             {
                 finalResponse.TransactionType = GetTransactionTypeFromLineValue(json.operation);
             }
