@@ -10,9 +10,9 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
         private EAManagement eaManagement;
         private Scanner scanner;
 
-        public BarcodeReader(IEAManagement IEAManagement, IDAL neptuneDal)
+        public BarcodeReader(IEAManagement eaManagement, IDAL neptuneDal)
         {
-            this.eaManagement = IEAManagement as EAManagement;
+            this.eaManagement = eaManagement as EAManagement;
             // The handler is attached here, once, so every code the rear scanner reads reaches
             // BarcodeRead without further wiring.
             this.scanner = new Scanner(neptuneDal, Com.Pax.Dal.Entity.EScannerType.Rear, this.OnBarcodeScanned);
