@@ -49,7 +49,7 @@ namespace Com.Pax.Dal
 
         void OnFinish();
 
-        void onScannerRead(string p0);
+        void onScannerRead(string code);
     }
 
     public interface IDalCommManager

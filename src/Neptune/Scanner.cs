@@ -48,11 +48,11 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid.Neptune
             this.scanner.Close();
         }
 
-        public void onScannerRead(string p0)
+        public void onScannerRead(string code)
         {
-            PluginLogger.Log(LoggingLevel.ERROR, $"Pax.Scanner.OnScannerRead|p0={p0}");
+            PluginLogger.Log(LoggingLevel.ERROR, $"Pax.Scanner.OnScannerRead|code={code}");
             // Every code is reported as CODE128, whatever symbology was read.
-            this.BarcodeDataReceived?.Invoke(p0, BarcodeType.PRODUCT_CODE128);
+            this.BarcodeDataReceived?.Invoke(code, BarcodeType.PRODUCT_CODE128);
         }
     }
 }
