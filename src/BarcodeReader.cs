@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid
 
         public void OnBarcodeScanned(string code, BarcodeType type)
         {
-            PluginLogger.Log(LoggingLevel.INFORMATION, $"OnBarcodeScanned event fired");
+            PluginLogger.Log(LoggingLevel.INFORMATION, "OnBarcodeScanned event fired");
             // Codes read while nothing subscribes are logged and then dropped.
             this.BarcodeRead?.Invoke(code, type);
         }

@@ -23,13 +23,13 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid.Neptune
 
         public void Scan()
         {
-            PluginLogger.Log(LoggingLevel.ERROR, $"Scanner.Scan");
+            PluginLogger.Log(LoggingLevel.ERROR, "Scanner.Scan");
 
             // GetScanner may yield null; Scan then does nothing.
             if (this.scanner != null)
             {
                 this.scanner.Open();
-                PluginLogger.Log(LoggingLevel.INFORMATION, $"Scanner is open");
+                PluginLogger.Log(LoggingLevel.INFORMATION, "Scanner is open");
                 // The session ends in OnCancel or OnFinish, which close the scanner, so each Scan
                 // reopens it.
                 this.scanner.Start(this);
@@ -38,13 +38,13 @@ namespace MelveDex.Plugin.SytaRen.PAX.Droid.Neptune
 
         public void OnCancel()
         {
-            PluginLogger.Log(LoggingLevel.ERROR, $"Pax.Scanner.OnCancel");
+            PluginLogger.Log(LoggingLevel.ERROR, "Pax.Scanner.OnCancel");
             this.scanner.Close();
         }
 
         public void OnFinish()
         {
-            PluginLogger.Log(LoggingLevel.ERROR, $"Pax.Scanner.OnFinish");
+            PluginLogger.Log(LoggingLevel.ERROR, "Pax.Scanner.OnFinish");
             this.scanner.Close();
         }
 
