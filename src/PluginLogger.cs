@@ -1,4 +1,3 @@
-using Android.Util;
 using MelveDex.Core;
 using MelveDex.Domain;
 

@@ -271,14 +271,3 @@ namespace Android.Runtime
         }
     }
 }
-
-namespace Android.Util
-{
-    /// <summary>
-    /// PluginLogger.cs imports Android.Util and calls nothing in it; this type only makes the
-    /// namespace exist.
-    /// </summary>
-    internal static class NamespaceMarker
-    {
-    }
-}
